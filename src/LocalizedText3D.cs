@@ -1,0 +1,33 @@
+using UnityEngine;
+
+public class LocalizedText3D : LocalizedBase {
+    TextMesh text;
+
+    void Awake() {
+        // The TextMesh is fetched before Register, which may call SetText at once.
+        this.text = this.GetComponent<TextMesh>();
+        SolroVex.Localization.Instance.Register(this.languageId, (LocalizedBase)this);
+    }
+
+    // Use this for initialization
+    void Start() {
+
+    }
+
+    // Update is called once per frame
+    void Update() {
+
+    }
+
+    /// <summary>
+    /// Language changes skip inactive components, so the text is refreshed here.
+    /// </summary>
+    void OnEnable() {
+        this.text.text = SolroVex.Localization.Instance.GetText(this.languageId);
+    }
+
+    public override void SetText( string str )
+    {
+        this.text.text = str;
+    }
+}
