@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using Google.Protobuf;
 using Google.Protobuf.Collections;
 using SolroVex;
-using Servers.Types;
+using static Servers.Types;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -109,6 +109,7 @@ public class LobbyMgr : MonoBehaviour {
 
     public void Login()
     {
+        netServerLogin.Connect();
         pageLogin.OnLogining();
         // Int Random.Range excludes 4, so this waits 2 or 3 seconds.
         Invoke("OnLogined", UnityEngine.Random.Range(2,4) );

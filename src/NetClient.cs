@@ -6,3 +6,10 @@ using UnityEngine.Networking;
 /// Handler delegate that receives a ByteBuffer.
 /// </summary>
 public delegate void NetCall(ByteBuffer buffer);
+
+public class ByteBuffer
+{
+    public int msgType;
+    public ushort msgTag;
+    public byte[] Buffer;
+}

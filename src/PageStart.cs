@@ -164,14 +164,12 @@ public class PageStart : MonoBehaviour
 		// A negative value marks that no drag has started; only the first touch seeds it.
 		if (lastMovePos < 0)
 		{
-			lastMovePos = Camera.main.ScreenToWorldPoint(Input.mousePosition).x;
+			lastMovePos = Camera.main.ScreenToViewportPoint(Input.mousePosition).x;
 		}
 	}
 
 	public void OnDrag()
 	{
-		// This uses viewport x (0..1), while OnTouch seeds world x, so the first drag delta mixes
-		// the two units.
 		Vector3 pos = Camera.main.ScreenToViewportPoint(Input.mousePosition);
 		float delta = lastMovePos - pos.x;
 		// Scaled by 1000 because viewport deltas are fractions of the screen width.

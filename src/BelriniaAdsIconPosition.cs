@@ -1,0 +1,11 @@
+public enum BelriniaAdsIconPosition
+{
+    Top,
+    Bottom,
+    Left,
+    Right,
+    TopLeft,
+    TopRight,
+    BottomLeft,
+    BottomRight
+}
