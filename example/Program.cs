@@ -56,21 +56,23 @@ public static class Program
         {
             return a[0] != "quit";
         }
-        var g = Scenes.Find(a[1]);
+        bool ptr = a[0] == "down" || a[0] == "drag" || a[0] == "up";
+        string name = ptr || a[0] == "text" ? a[1] : string.Join(" ", a, 1, a.Length - 1);
+        var g = Scenes.Find(name);
         if (g == null)
         {
-            Console.WriteLine("no object " + a[1]);
+            Console.WriteLine("no object " + name);
             return true;
         }
         var b = g.GetComponent<Button>();
         var t = g.GetComponent<Text>();
         var f = g.GetComponent<InputField>();
         var im = g.GetComponent<Image>();
-        var pos = a.Length > 3 ? new Vector2(F(a[2]), F(a[3])) : Vector2.zero;
+        var pos = ptr ? new Vector2(F(a[2]), F(a[3])) : Vector2.zero;
         var e = new PointerEventData(EventSystem.current);
         e.position = pos;
         e.delta = a[0] == "down" ? Vector2.zero : pos - last;
-        if (a.Length > 3)
+        if (ptr)
         {
             last = pos;
             Input.mousePosition = pos;
@@ -103,7 +105,7 @@ public static class Program
         {
             Array.ForEach(g.GetComponents<IDragHandler>(), h => h.OnDrag(e));
         }
-        else if (a[0] == "up")
+        else if (ptr)
         {
             Array.ForEach(g.GetComponents<IEndDragHandler>(), h => h.OnEndDrag(e));
             Array.ForEach(g.GetComponents<IPointerUpHandler>(), h => h.OnPointerUp(e));

@@ -206,6 +206,8 @@ public static class Scenes
         ps.gameStartScene = gs;
         ps.btn_vibrate = Toggle(pt, "btn_vibrate");
         ps.btn_voice = Toggle(pt, "btn_voice");
+        ps.start_image = (ps.start_Btn = C<Button>(pt, "start_Btn")).gameObject.AddComponent<Image>();
+        ps.inputErrAnim = (ps.input = C<InputField>(pt, "input")).gameObject.AddComponent<Animator>();
         var sc = ps.scrollRectController = C<ScrollRectController>(pt, "scrollRectController");
         var sr = Fill(sc.GetComponent<ScrollRectCenter>());
         var proxy = ps.scrollRectCenterProxy = Fill(sc.GetComponent<ScrollRectCenterProxy>());
@@ -293,7 +295,7 @@ public static class Scenes
         Fill(gp);
         gp.emojList = List(t, "emoj", 2);
         gp.aiControll.gamePlayer = gp;
-        Fill(gp.snowballTrail);
+        gp.snowballTrail.trailRenderer = gp.snowballTrail.gameObject.AddComponent<TrailRenderer>();
 
         Sphere(ball, "SnowBall", 0.5f, true);
         ball.gamePlayer = gp;
