@@ -180,8 +180,7 @@ public class GamePlayer : MonoBehaviour
                 isEdge = false;
             }
 
-            // This branch overwrites isEdge from the x check, so an x overshoot is forgotten when
-            // z is in range and the move still happens with the clamped x.
+            // An x overshoot stays marked when z is in range, so either edge stops the move.
             if (pos.z < RoomMgr.Instance.evnMgr.rect.yMin)
             {
                 pos.z = RoomMgr.Instance.evnMgr.rect.yMin;
@@ -191,10 +190,6 @@ public class GamePlayer : MonoBehaviour
             {
                 pos.z = RoomMgr.Instance.evnMgr.rect.yMax;
                 isEdge = true;
-            }
-            else
-            {
-                isEdge = false;
             }
 
             if (canMove && !isEdge)

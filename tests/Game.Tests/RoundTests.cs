@@ -95,16 +95,16 @@ public class RoundTests : NetBase
         Steps(0.1f);
         Assert.Same(bot, room.crown.target);
 
-        me.transform.position = new Vector3(39.9f, 0, -20);
-        Steps(0.2f);
-        Assert.Equal(40f, me.transform.position.x);
-        joy.OnDrag(Ptr(100, 300));
-        me.transform.position = new Vector3(0, 0, 39.9f);
-        float score = me.score;
-        Steps(0.2f);
-        Assert.Equal(39.9f, me.transform.position.z);
-        Assert.True(me.IsEdging);
-        Assert.Equal(score, me.score);
+        foreach (var edge in new[] { new Vector3(39.9f, 0, -20), new Vector3(0, 0, 39.9f) })
+        {
+            joy.OnDrag(Ptr(100 + edge.x * 5, 100 + edge.z * 5));
+            me.transform.position = edge;
+            float score = me.score;
+            Steps(0.2f);
+            Assert.Equal(edge, me.transform.position);
+            Assert.True(me.IsEdging);
+            Assert.Equal(score, me.score);
+        }
         joy.OnPointerUp(Ptr(100, 300));
         Steps(1);
 
