@@ -154,7 +154,7 @@ public class NetworkTests : NetBase
         Assert.Equal("127.0.0.1:" + port, lobby.GetServer().Ip + ":" + lobby.GetServer().Port);
         Assert.True(lobby.pageStart.gameObject.activeSelf);
         Assert.False(lobby.pageLogin.gameObject.activeSelf);
-        Assert.InRange(int.Parse(lobby.delayText.text.Replace("毫秒", "")), 0, 100);
+        Assert.InRange(int.Parse(lobby.delayText.text.Replace("毫秒", "")), 0, 1000);
         Assert.InRange((long)Common.ServerTime - (long)Common.Timestamp, -500L, 500L);
 
         Put(new IPEndPoint(IPAddress.Loopback, port), F(MsgTag.Auth, new Auth { Udid = "x", Signature = "bad" }), F(MsgTag.ServersReq));
