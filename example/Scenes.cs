@@ -215,6 +215,7 @@ public static class Scenes
         ps.gray = new Material(Shader.Find("UI/Gray"));
         ps.canUnlockColor = Color.green;
         ps.privacy_url = "https://example.com/privacy";
+        ps.fb_url = "https://example.com/facebook";
         ps.tips = Tips;
         Off(ps.Match);
         var touch = ps.roleSelected.AddComponent<EventTrigger>();
@@ -223,6 +224,7 @@ public static class Scenes
         Click(ps.start_Btn, ps.StartGame);
         Click(ps.ads_Btn, ps.UnLockUseAds);
         Click(ps.btn_privacy, ps.OnBtn_Privacy);
+        Click(C<Button>(pt, "btn_fb"), ps.OpenFB);
         Click(ps.btn_vibrate, ps.OnBtn_Vibrate);
         Click(ps.btn_voice, ps.OnBtn_Voicce);
         Click(ps.buttonLeft, ps.SelectIdxForward);

@@ -123,8 +123,12 @@ public class StartPageTests : TestBase
         Press("btn_voice");
         Press("btn_vibrate");
         VibrateHelper.Vibrate(100);
+        Press("btn_privacy");
+        Press("btn_fb");
         Console.SetOut(out0);
         Assert.Contains("Vibrate\n", log.ToString());
+        Assert.Contains("OpenURL https://example.com/privacy\n", log.ToString());
+        Assert.Contains("OpenURL https://example.com/facebook\n", log.ToString());
         Assert.Equal("Audio\nOff", Scenes.Find("btn_voice_label").GetComponent<Text>().text);
         Assert.True(On("btn_voice_off"));
         Assert.False(On("AudioMgr"));
