@@ -53,6 +53,7 @@ public class BelriniaAdsMgr
 		DownLoad.Instance.DownloadFile (bundleUrl, wr => {
 			if(wr.error != null)
 			{
+				wr.Dispose ();
 				return;
 			}
 
@@ -263,6 +264,7 @@ public class BelriniaAdsMgr
 		if (cfg.type == BelriniaAdsItem.AdsContentType.img) {
 			var www = ResLoader.DownloadSync (cfg.sourceFilePath);
 			Texture2D t = www.texture;
+			www.Dispose ();
 			belriniaAdsUI.PlayIconImage (t, cfg.showTime,cfg.canCloseTime);
 		} else {
 			belriniaAdsUI.PlayIconVideo (cfg.sourceFilePath, cfg.showTime,cfg.canCloseTime);
@@ -294,6 +296,7 @@ public class BelriniaAdsMgr
 		if (cfg.type == BelriniaAdsItem.AdsContentType.img) {
 			var www = ResLoader.DownloadSync (cfg.sourceFilePath);
 			Texture2D t = www.texture;
+			www.Dispose ();
 			belriniaAdsUI.PlayFullScreenImage (t, cfg.showTime,cfg.canCloseTime);
 		} else {
 			belriniaAdsUI.PlayFullScreenVideo (cfg.sourceFilePath, cfg.showTime,cfg.canCloseTime);
@@ -323,6 +326,7 @@ public class BelriniaAdsMgr
 		if (cfg.type == BelriniaAdsItem.AdsContentType.img) {
 			var www = ResLoader.DownloadSync (cfg.sourceFilePath);
 			Texture2D t = www.texture;
+			www.Dispose ();
 			belriniaAdsUI.PlayFullScreenImage (t, cfg.showTime,cfg.canCloseTime);
 		} else {
 			belriniaAdsUI.PlayFullScreenVideo (cfg.sourceFilePath, cfg.showTime,cfg.canCloseTime);

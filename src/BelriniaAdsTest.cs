@@ -15,12 +15,19 @@ public class BelriniaAdsTest : MonoBehaviour
         // is attached.
         BelriniaAdsMgr.Instance.Init("1");
 
-        // Handlers are never unsubscribed, so the singleton keeps a reference to this component
-        // after it is destroyed.
+        // OnDestroy removes these handlers, so the singleton holds no destroyed component.
         BelriniaAdsMgr.Instance.OnAdRewarded += Instance_OnAdRewarded;
         BelriniaAdsMgr.Instance.OnIconAdClosed += Instance_OnIconAdClosed;
         BelriniaAdsMgr.Instance.OnInsertAdClosed += Instance_OnInsertAdClosed;
         BelriniaAdsMgr.Instance.OnRewardAdClosed += Instance_OnRewardAdClosed;
+    }
+
+    void OnDestroy()
+    {
+        BelriniaAdsMgr.Instance.OnAdRewarded -= Instance_OnAdRewarded;
+        BelriniaAdsMgr.Instance.OnIconAdClosed -= Instance_OnIconAdClosed;
+        BelriniaAdsMgr.Instance.OnInsertAdClosed -= Instance_OnInsertAdClosed;
+        BelriniaAdsMgr.Instance.OnRewardAdClosed -= Instance_OnRewardAdClosed;
     }
 
     private void Instance_OnAdRewarded(object sender, System.EventArgs e)

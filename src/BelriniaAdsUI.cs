@@ -468,9 +468,9 @@ public class BelriniaAdsUI : MonoBehaviour {
 
     private void PauseGameAudio() {
         AudioSource[] audios = GameObject.FindObjectsOfType<AudioSource>();
-        // Clearing first means a second pause without a resume forgets the first saved volumes.
-        // Sources already muted then have volume 0 saved and stay silent after resume.
-        playingAds.Clear();
+        // Volumes saved by an earlier pause are restored first, so a second ad shown before the
+        // first is closed saves the real volumes and not the muted 0.
+        ResumeGameAudio();
         foreach (var audio in audios) {
             // Only sound that is playing is muted, and the ad's own sources are skipped so the ad
             // stays audible. The old volumes are kept so ResumeGameAudio can restore them.

@@ -5,10 +5,14 @@ public class FixedJoystick : Joystick
 {
 
     Vector2 joystickPosition = Vector2.zero;
-    private Camera cam = new Camera();
+    private Camera cam;
 
     void Start()
     {
+        // An overlay canvas is drawn in screen space, so only the other modes project through the
+        // canvas's camera.
+        Canvas canvas = GetComponentInParent<Canvas>();
+        cam = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
         joystickPosition = RectTransformUtility.WorldToScreenPoint(cam, background.position);
     }
     public override void OnDrag(PointerEventData eventData)

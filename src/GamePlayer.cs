@@ -347,8 +347,8 @@ public class GamePlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Steers toward a networked position. Within twice the expected per-send distance nothing
-    /// changes; beyond three times it moves 20% faster to catch up.
+    /// Steers toward a networked position. Within twice the expected per-send distance only the
+    /// normal speed is restored; beyond three times it moves 20% faster to catch up.
     /// </summary>
     public void SetPos(Vector2 pos)
     {
@@ -359,6 +359,7 @@ public class GamePlayer : MonoBehaviour
         float offset_dist = moveSpeed * Common.SEND_FRAME_STUB * 0.001f;
         if (dist < offset_dist * 2)
         {
+            speedOffset = 1f;
             return;
         }
 
@@ -447,7 +448,8 @@ public class GamePlayer : MonoBehaviour
         if (lifeEx > 0)
         {
             protectedTime = 1f;
-            lifeEx--;
+            // HideCoverEffect takes the shield's life, so its pending timer must not take another.
+            CancelInvoke("HideCoverEffect");
             HideCoverEffect();
             ShowConverHitBrokenEffect();
             return;

@@ -17,6 +17,7 @@ public class GameSocket
 	/// has its own queue.
 	/// </summary>
 	static readonly object m_lockObject = new object (); 
+	private readonly object m_lockReceive = new object ();
 	private int nSokcetIndex;
 	private string strServerUrl = "0.0.0.0";
 	private int nPort = 10086;
@@ -145,14 +146,32 @@ public class GameSocket
 		memStreamRecive.SetLength(0);
 		memStreamRecive.Position = 0;
 
-		clientSocket.Connect(AddressFamilyType, strServerUrl, (UInt16)nPort);
+		try
+		{
+			clientSocket.Connect(AddressFamilyType, strServerUrl, (UInt16)nPort);
+		}
+		catch(Exception ex)
+		{
+			// Ends this thread with an error event, and clears the wait so a later ConnectServer
+			// can try again.
+			Debug.LogError("ConnectThread Exception msg:" + ex.Message);
+			bWaitConnect = false;
+			OnMsgEvent(NetMsgType.MsgType_ET_ERROR);
+			return;
+		}
 		bConnected = true;
 		OnMsgEvent(NetMsgType.MsgType_ET_CONNECTED);
 		bWaitConnect = false;
-		// Drives the socket until Close aborts this thread.
+		// Drives the socket until Close aborts this thread. Close takes the same lock, so the socket
+		// and the receive stream are not released while OnReceive is unpacking.
 		while (true)
 		{
-			clientSocket.Update ();
+			lock (m_lockReceive)
+			{
+				if (clientSocket == null)
+					return;
+				clientSocket.Update ();
+			}
 			Thread.Sleep(10);
 		}
 	}
@@ -276,30 +295,32 @@ public class GameSocket
 	}
 	protected void Close()
 	{
-		if (bConnected && clientSocket != null) {
+		lock (m_lockReceive) {
+			if (bConnected && clientSocket != null) {
+				bConnected = false;
+				bWaitConnect = false;
+	            clientSocket.Close();
+			}
+			if (reader != null)
+				reader.Close ();
+			if (memStreamRecive != null)
+				memStreamRecive.Close ();
+			if (protoWriter != null) {
+				protoWriter.Dispose();
+			}
+			if (writer != null)
+				writer.Close ();
+			if (memStreamSend != null)
+				memStreamSend.Close ();
+			reader = null;
+			memStreamRecive = null;
+			memStreamSend = null;
+			writer = null;
+			protoWriter = null;
 			bConnected = false;
+			clientSocket = null;
 			bWaitConnect = false;
-            clientSocket.Close();
 		}
-		if (reader != null)
-			reader.Close ();
-		if (memStreamRecive != null)
-			memStreamRecive.Close ();
-		if (protoWriter != null) {
-			protoWriter.Dispose();
-		}
-		if (writer != null)
-			writer.Close ();
-		if (memStreamSend != null)
-			memStreamSend.Close ();
-		reader = null;
-		memStreamRecive = null;
-		memStreamSend = null;
-		writer = null;
-		protoWriter = null;
-		bConnected = false;
-		clientSocket = null;
-		bWaitConnect = false;
 		if (myThread != null) {
 			myThread.Abort ();
 			myThread = null;

@@ -15,6 +15,7 @@ public class LobbyMgr : MonoBehaviour {
     public Text delayText;
 
     List<Server> servers = new List<Server>();
+    bool logined = false;
 
     public NetServerBase netServerLogin = new NetServerBase();
 
@@ -117,6 +118,13 @@ public class LobbyMgr : MonoBehaviour {
 
     void OnLogined()
     {
+        // The connect, the server list and the timed call in Login all end here; only the first
+        // opens the start page and starts the heartbeat chain.
+        if (logined)
+        {
+            return;
+        }
+        logined = true;
         pageLogin.OnLogined();
         pageStart.Open();
 

@@ -176,9 +176,9 @@ public class NetServerBase
             case -100:
                 Debug.Log("Exception.");
                 connected = false;
-                if (onConnected != null)
+                if (onConnectError != null)
                 {
-                    onConnected();
+                    onConnectError();
                 }
                 break;
             case 103:

@@ -161,11 +161,9 @@ public class PageStart : MonoBehaviour
 
 	public void OnTouch()
 	{
-		// A negative value marks that no drag has started; only the first touch seeds it.
-		if (lastMovePos < 0)
-		{
-			lastMovePos = Camera.main.ScreenToViewportPoint(Input.mousePosition).x;
-		}
+		// Every touch seeds the drag, so a new drag starts from where it is touched and not from
+		// where the last one ended.
+		lastMovePos = Camera.main.ScreenToViewportPoint(Input.mousePosition).x;
 	}
 
 	public void OnDrag()
@@ -248,11 +246,11 @@ public class PageStart : MonoBehaviour
 	{
 		if (_type == Ads.AdsType.rewardVideo)
 		{
-			// A reward type means the ad paid out; a null type only refreshes the UI without
-			// counting.
+			// A reward type means the ad paid out and is counted; either way the UI is refreshed.
 			if (argType != null)
 			{
 				DataModel.Instance.WatchVideo(curSelected);
+				Invoke("UpdateUI", 0.1f);
 			}
 			else
 			{

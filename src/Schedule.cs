@@ -6,7 +6,8 @@ using UnityEngine;
 /// </summary>
 public class Schedule : MonoBehaviour 
 {
-	private static List<ScheduleItemBase> list = new List<ScheduleItemBase>();
+	// Weak references, so an item that nothing else holds can be collected and its finaliser run.
+	private static List<System.WeakReference<ScheduleItemBase>> list = new List<System.WeakReference<ScheduleItemBase>>();
 
 	void Start () 
 	{
@@ -16,10 +17,16 @@ public class Schedule : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		// Items must not register or unregister during this loop, or the enumerator throws.
-		foreach (var item in list)
+		// Items must not register or unregister during this loop, or the enumerator throws. The lock
+		// holds a finaliser's UnRegister back until the loop ends.
+		lock (list)
 		{
-			item.Update(Time.deltaTime);
+			foreach (var weak in list)
+			{
+				ScheduleItemBase item;
+				if (weak.TryGetTarget(out item))
+					item.Update(Time.deltaTime);
+			}
 		}
 	}
 
@@ -28,7 +35,8 @@ public class Schedule : MonoBehaviour
 		if(item == null)
 			return;
 
-		list.Add(item);
+		lock (list)
+			list.Add(new System.WeakReference<ScheduleItemBase>(item));
 	}
 
 	public static void UnRegister(ScheduleItemBase item)
@@ -36,12 +44,16 @@ public class Schedule : MonoBehaviour
 		if(item == null)
 			return;
 
-		list.Remove(item);
+		// The finaliser calls this after its weak reference is cleared, so dead entries go too.
+		ScheduleItemBase target;
+		lock (list)
+			list.RemoveAll(weak => !weak.TryGetTarget(out target) || target == item);
 	}
 }
 
 /// <summary>
-/// Instances add themselves on construction and remove themselves only from the finaliser.
+/// Instances add themselves on construction and remove themselves from the finaliser, which runs
+/// once nothing else holds them.
 /// </summary>
 public class ScheduleItemBase 
 {

@@ -126,47 +126,65 @@ public IEnumerator UnpackStream(Stream stream, string dir)
             break;
         }
 
-        string entryPath = Path.GetFullPath(dir + theEntry.Name);
-        // A name that resolves outside dir, such as "../x", aborts the whole unpack. Files already
-        // written stay on disk.
-        if (!entryPath.StartsWith(rootPath, StringComparison.Ordinal))
+        // A failed create, write or read, such as a bad entry name, a full disk or corrupt data,
+        // closes every stream and ends the unpack through OnUnZipEnd.
+        FileStream streamWriter = null;
+        try
         {
+            string entryPath = Path.GetFullPath(dir + theEntry.Name);
+            // A name that resolves outside dir, such as "../x", aborts the whole unpack. Files
+            // already written stay on disk.
+            if (!entryPath.StartsWith(rootPath, StringComparison.Ordinal))
+            {
+                s.Close();
+                stream.Close();
+
+                OnUnZipEnd(false, "entry outside target dir: " + theEntry.Name);
+                yield break;
+            }
+
+            string directoryName = Path.GetDirectoryName(theEntry.Name);
+            string fileName = Path.GetFileName(theEntry.Name);
+            if (directoryName != String.Empty)
+            {
+                Directory.CreateDirectory(dir + directoryName);
+            }
+
+            // Entries named like "sub/" have no file name and only create a folder.
+            if (fileName != String.Empty)
+            {
+                streamWriter = File.Create(dir + theEntry.Name);
+
+                int size = 2048;
+                byte[] data = new byte[2048];
+                while (true)
+                {
+                    size = s.Read(data, 0, data.Length);
+
+                    if (size > 0)
+                    {
+                        streamWriter.Write(data, 0, size);
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+
+                streamWriter.Close();
+            }
+        }
+        catch (System.Exception ex)
+        {
+            if (streamWriter != null)
+            {
+                streamWriter.Close();
+            }
             s.Close();
             stream.Close();
 
-            OnUnZipEnd(false, "entry outside target dir: " + theEntry.Name);
+            OnUnZipEnd(false, ex.Message);
             yield break;
-        }
-
-        string directoryName = Path.GetDirectoryName(theEntry.Name);
-        string fileName = Path.GetFileName(theEntry.Name);
-        if (directoryName != String.Empty)
-        {
-            Directory.CreateDirectory(dir + directoryName);
-        }
-
-        // Entries named like "sub/" have no file name and only create a folder.
-        if (fileName != String.Empty)
-        {
-            FileStream streamWriter = File.Create(dir + theEntry.Name);
-
-            int size = 2048;
-            byte[] data = new byte[2048];
-            while (true)
-            {
-                size = s.Read(data, 0, data.Length);
-
-                if (size > 0)
-                {
-                    streamWriter.Write(data, 0, size);
-                }
-                else
-                {
-                    break;
-                }
-            }
-
-            streamWriter.Close();
         }
     }
 

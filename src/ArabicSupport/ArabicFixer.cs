@@ -67,9 +67,9 @@ namespace ArabicSupport
             // Static flags on ArabicFixerTool, so they persist into later calls.
             ArabicFixerTool.showTashkeel = showTashkeel;
             ArabicFixerTool.useHinduNumbers = useHinduNumbers;
-            // Normalises bare \n so each line is shaped on its own.
+            // Normalises \r\n and bare \n so each line is shaped on its own.
             if (str.Contains("\n"))
-                str = str.Replace("\n", System.Environment.NewLine);
+                str = str.Replace("\r\n", "\n").Replace("\n", System.Environment.NewLine);
             if (str.Contains(System.Environment.NewLine))
             {
                 string[] stringSeparators = new string[] { System.Environment.NewLine };

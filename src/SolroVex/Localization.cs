@@ -95,7 +95,8 @@ namespace SolroVex
             {
                 _language = LanguageType.Arabic;
             }
-            else if (Application.systemLanguage == SystemLanguage.Chinese)
+            else if (Application.systemLanguage == SystemLanguage.Chinese || Application.systemLanguage == SystemLanguage.ChineseSimplified
+                || Application.systemLanguage == SystemLanguage.ChineseTraditional)
             {
                 _language = LanguageType.Chinese;
             }

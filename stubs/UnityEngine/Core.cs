@@ -114,6 +114,17 @@ namespace UnityEngine
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
+
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                T c = t.GetComponent<T>();
+                if (c != null)
+                    return c;
+            }
+            return default(T);
+        }
     }
 
     public class Behaviour : Component

@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-    public enum SystemLanguage { Arabic, Chinese, English, French, German, Spanish, Unknown }
+    public enum SystemLanguage { Arabic, Chinese, English, French, German, Spanish, ChineseSimplified, ChineseTraditional, Unknown }
 
     public static class Time
     {
