@@ -201,6 +201,15 @@ public class AdsTests : TestBase
         mgr.CloseReward();
         Assert.False(node.activeSelf);
         Assert.Equal("RewardOpened RewardAdClosed RewardOpened AdRewarded RewardAdClosed InsertAdOpened InsertAdClosed RewardOpened RewardAdClosed", string.Join(" ", log));
+
+        music.Play();
+        mgr.ShowInsert();
+        Step(0.25f);
+        mgr.ShowInsert();
+        Step(0.25f);
+        Assert.Equal(0, music.volume);
+        mgr.CloseInsert();
+        Assert.Equal(0.5f, music.volume);
     }
 
     [Fact]
@@ -245,7 +254,16 @@ public class AdsTests : TestBase
         Until(() => done.Count == 2);
         z.UnZipFile("file:///none.zip", dir);
         Until(() => done.Count == 3);
-        Assert.Equal(new[] { true, false, false }, done);
+        var corrupt = Zip("corrupt.zip", "c.txt");
+        var bytes = File.ReadAllBytes(corrupt.Substring(7));
+        // The first byte of the entry's deflated data, after the local header, name and extra field.
+        bytes[30 + bytes[26] + bytes[28]] ^= 0xFF;
+        File.WriteAllBytes(corrupt.Substring(7), bytes);
+        z.UnZipFile(corrupt, dir);
+        Until(() => done.Count == 4);
+        z.UnZipFile(Zip("again.zip", "again.txt"), dir);
+        Until(() => done.Count == 5);
+        Assert.Equal(new[] { true, false, false, false, true }, done);
         Assert.True(File.Exists(Path.Combine(dir, "a/ok.txt")));
         Assert.False(File.Exists(Path.Combine(dir, "busy.txt")));
         Assert.True(File.Exists(Path.Combine(dir, "b.txt")));

@@ -1,4 +1,6 @@
+using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ArabicSupport;
 using SolroVex;
 using UnityEngine;
@@ -72,6 +74,53 @@ public class InputTextMeshTests : TestBase
         Is(f, 0, 0.5f);
     }
 
+    [Fact]
+    public void JoystickOnCameraCanvas()
+    {
+        Scenes.Joystick();
+        var cam = new GameObject("uiCamera").AddComponent<Camera>();
+        cam.transform.position = new Vector3(150, 150, -10);
+        var canvas = Scenes.Find("canvas").GetComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceCamera;
+        canvas.worldCamera = cam;
+        Engine.Step(0.1f);
+        var f = Stick("fixedJoystick");
+        f.OnPointerDown(At(Screen.width / 2 + 50, Screen.height / 2));
+        Is(f, 0.5f, 0);
+    }
+
+    class Ticker : ScheduleItemBase
+    {
+        public static int ticks;
+
+        public override void Update(float dt)
+        {
+            ticks++;
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static WeakReference NewTicker()
+    {
+        return new WeakReference(new Ticker());
+    }
+
+    [Fact]
+    public void ScheduleLetsItemsGo()
+    {
+        new GameObject("schedule").AddComponent<Schedule>();
+        Ticker.ticks = 0;
+        var weak = NewTicker();
+        Engine.Step(0.1f);
+        Assert.Equal(1, Ticker.ticks);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(weak.IsAlive);
+        Engine.Step(0.1f);
+        Assert.Equal(1, Ticker.ticks);
+    }
+
     static void Fresh(SystemLanguage l)
     {
         Application.systemLanguage = l;
@@ -106,6 +155,8 @@ public class InputTextMeshTests : TestBase
         g.AddComponent<LocalizedTextUI>().languageId = "nope";
         g.SetActive(true);
         Assert.Equal("nope", t.text);
+        Fresh(SystemLanguage.ChineseSimplified);
+        Assert.Equal(Localization.LanguageType.Chinese, Localization.Instance.Language);
         Fresh(lang);
     }
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Google.Protobuf;
 using UnityEngine;
@@ -136,6 +137,30 @@ public class NetworkTests : NetBase
     }
 
     [Fact]
+    public void ConnectErrors()
+    {
+        new GameObject("net").AddComponent<NetMgr>();
+        var net = new NetServerBase { addr = "255.255.255.255", port = (uint)PeerPort };
+        int errors = 0, connects = 0;
+        net.onConnectError = () => errors++;
+        net.onConnected = () => connects++;
+        net.Connect();
+        Until(() => errors == 1);
+        Assert.False(net.IsConnected);
+        net.addr = "127.0.0.1";
+        net.Connect();
+        Until(() => net.IsConnected);
+
+        var idx = (int)typeof(NetServerBase).GetField("idx", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(net);
+        NetMgr.Instance.AddNetMsg(idx, new ByteBuffer { msgType = -100 });
+        Engine.Step(1 / 60f);
+        Assert.False(net.IsConnected);
+        Assert.Equal(2, errors);
+        Assert.Equal(1, connects);
+        net.DisConnect();
+    }
+
+    [Fact]
     public void Login()
     {
         int port = Server(0);
@@ -171,6 +196,12 @@ public class NetworkTests : NetBase
         var auth = Auth.Parser.ParseFrom(Wait(MsgTag.Auth));
         Assert.Equal(Common.UDID, auth.Udid);
         Assert.Equal(Common.Md5Hex(auth.Udid + auth.GameId + auth.GameVersion + auth.Microtimestamp + Common.MD5_EX), auth.Signature);
+        while (Time.time < 3.5f)
+        {
+            Engine.Step(0.1f);
+        }
+        Drain();
+        Assert.Single(got, g => g.Key == MsgTag.Timestamp);
 
         Put(from, F(MsgTag.Servers, new Servers()));
         Assert.Empty(Wait(MsgTag.ServersReq));

@@ -14,7 +14,7 @@ public class StartPageTests : TestBase
     {
         Scenes.Game("127.0.0.1", 9);
         ps = Scenes.Find("pageStart").GetComponent<PageStart>();
-        // Real time for the connect reply, then past LobbyMgr's timed OnLogined (both open the page).
+        // Real time for the connect reply, then past LobbyMgr's timed OnLogined (the first opens the page).
         Engine.Run(0.5f);
         while (Time.time < 3.5f)
         {
@@ -87,6 +87,30 @@ public class StartPageTests : TestBase
         Array.ForEach(g.GetComponents<IEndDragHandler>(), h => h.OnEndDrag(e));
         Press(null);
         Shows(1, "Bolt", false);
+
+        var look = Scenes.Find("skinRoot").transform;
+        var facing = look.rotation * Vector3.forward;
+        Touch(ps.roleSelected, 360, false);
+        Touch(ps.roleSelected, 432, true);
+        Assert.False(look.rotation * Vector3.forward == facing);
+        facing = look.rotation * Vector3.forward;
+        Touch(ps.roleSelected, 0, false);
+        Touch(ps.roleSelected, 0, true);
+        Assert.True(look.rotation * Vector3.forward == facing);
+    }
+
+    static void Touch(GameObject g, float x, bool drag)
+    {
+        Input.mousePosition = new Vector3(x, 0, 0);
+        var e = new PointerEventData(null);
+        if (!drag)
+        {
+            Array.ForEach(g.GetComponents<IPointerDownHandler>(), h => h.OnPointerDown(e));
+        }
+        else
+        {
+            Array.ForEach(g.GetComponents<IDragHandler>(), h => h.OnDrag(e));
+        }
     }
 
     [Fact]
