@@ -206,7 +206,7 @@ public class GamePlayer : MonoBehaviour
             // score 1250 gives 5 - 2.5 = 2.5 with the defaults.
             if (angleSpeed > angleSpeedMin)
             {
-                angleSpeed = angleSpeedMax - score * 0.002f;
+                angleSpeed = angleSpeedMax - score * angleSpeedDownUint;
             }
         }
     }

@@ -27,12 +27,11 @@ public class LobbyMgr : MonoBehaviour {
         netServerLogin.onDisconnect = onDisconnect;
         netServerLogin.onConnecting = onConnecting;
 
-        // Message ids: 1 Auth out, 5 Timestamp both ways, 3 server list in, 4 server list request.
-        netServerLogin.AddMsgSender(1, new Auth());
-        netServerLogin.AddMsgParser(5, OnHeartBet, Timestamp.Parser);
-        netServerLogin.AddMsgSender(5, new Timestamp());
+        netServerLogin.AddMsgSender(MsgTag.Auth, new Auth());
+        netServerLogin.AddMsgParser(MsgTag.Timestamp, OnHeartBet, Timestamp.Parser);
+        netServerLogin.AddMsgSender(MsgTag.Timestamp, new Timestamp());
 
-        netServerLogin.AddMsgParser(3, OnRecvServerList, Servers.Parser);
+        netServerLogin.AddMsgParser(MsgTag.Servers, OnRecvServerList, Servers.Parser);
 
 
 
@@ -44,7 +43,7 @@ public class LobbyMgr : MonoBehaviour {
 
     void onConnected()
     {
-        Auth auth = (Auth)netServerLogin.RequsestMsgSender(1);
+        Auth auth = (Auth)netServerLogin.RequsestMsgSender(MsgTag.Auth);
         auth.Udid = Common.UDID;
         auth.GameId = Common.GAME_ID;
         auth.GameVersion = Common.GAME_VERSION;
@@ -53,7 +52,7 @@ public class LobbyMgr : MonoBehaviour {
         // change to the order or fields changes it.
         string buildString = auth.Udid + auth.GameId + auth.GameVersion + auth.Microtimestamp + Common.MD5_EX;
         auth.Signature = Common.Md5Hex(buildString);
-        netServerLogin.Send(1, auth);
+        netServerLogin.Send(MsgTag.Auth, auth);
 
 
         // Runs right after sending, without waiting for a reply.
@@ -62,7 +61,7 @@ public class LobbyMgr : MonoBehaviour {
 
     void ReqServers()
     {
-        netServerLogin.Send(4, null);
+        netServerLogin.Send(MsgTag.ServersReq, null);
     }
 
     void onConnectFaild()
@@ -140,9 +139,9 @@ public class LobbyMgr : MonoBehaviour {
         {
             return;
         }
-        Timestamp timestamp = (Timestamp)netServerLogin.RequsestMsgSender(5);
+        Timestamp timestamp = (Timestamp)netServerLogin.RequsestMsgSender(MsgTag.Timestamp);
         timestamp.Microtimestamp = Common.Timestamp;
-        netServerLogin.Send( 5, timestamp );
+        netServerLogin.Send( MsgTag.Timestamp, timestamp );
     }
 
     void OnHeartBet(IMessage message)

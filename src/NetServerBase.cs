@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Google.Protobuf;
+using pb_proto;
 /// <summary>
 /// Wraps one NetMgr handle. Connection state changes only when state messages reach HandleNetCall
 /// on the main loop.
@@ -77,7 +78,7 @@ public class NetServerBase
     }
     public bool Send(ushort tag, IMessage message = null)
     {
-        // Returns false without sending until a message of type 102 has set connected.
+        // Returns false without sending until a MsgType_ET_CONNECTED message has set connected.
         if (!IsConnected)
         {
             return false;
@@ -132,7 +133,7 @@ public class NetServerBase
         // Message types not listed here are ignored.
         switch (byteBuffer.msgType)
         {
-            case 102:
+            case NetMsgType.MsgType_ET_CONNECTED:
                 Debug.Log("Connected.");
                 // IsConnected changes only in this switch, so it trails the socket by however long
                 // the queue takes to reach this message.
@@ -142,7 +143,7 @@ public class NetServerBase
                     onConnected();
                 }
                 break;
-            case 104:
+            case NetMsgType.MsgType_ET_ERROR:
                 Debug.Log("ConnectError.");
                 connected = false;
                 if (onConnectError != null)
@@ -150,7 +151,7 @@ public class NetServerBase
                     onConnectError();
                 }
                 break;
-            case 101:
+            case NetMsgType.MsgType_ET_RECONNECT:
                 Debug.Log("ConnectFaild.");
                 connected = false;
                 if (onConnectFaild != null)
@@ -158,14 +159,14 @@ public class NetServerBase
                     onConnectFaild();
                 }
                 break;
-            case 200:
+            case NetMsgType.MsgType_WaitConnect:
                 Debug.Log("Connecting.");
                 if (onConnecting != null)
                 {
                     onConnecting();
                 }
                 break;
-            case 105:
+            case NetMsgType.MsgType_ET_DISCONNECT:
                 Debug.Log("Disconnect.");
                 connected = false;
                 if (onDisconnect != null)
@@ -181,7 +182,7 @@ public class NetServerBase
                     onConnectError();
                 }
                 break;
-            case 103:
+            case NetMsgType.MsgType_ET_RECIVE:
                 OnReciveMsg(byteBuffer);
                 break;
             default:
