@@ -6,7 +6,7 @@ public class LocalizedText3D : LocalizedBase {
     void Awake() {
         // The TextMesh is fetched before Register, which may call SetText at once.
         this.text = this.GetComponent<TextMesh>();
-        SolroVex.Localization.Instance.Register(this.languageId, (LocalizedBase)this);
+        SolroVex.Localization.Instance.Register(this.languageId, this);
     }
 
     // Use this for initialization

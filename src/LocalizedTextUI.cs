@@ -9,7 +9,7 @@ public class LocalizedTextUI : LocalizedBase
     {
         // The Text is fetched before Register, which may call SetText at once.
         this.text = this.GetComponent<Text>();
-        SolroVex.Localization.Instance.Register(this.languageId, (LocalizedBase)this);
+        SolroVex.Localization.Instance.Register(this.languageId, this);
     }
 
     // Use this for initialization

@@ -110,10 +110,6 @@ public class PageStart : MonoBehaviour
 
 	private void UpdateUI()
 	{
-		
-		int needValue = DataModel.Instance.GetActorCfg(curSelected).coin;
-
-
 		if (DataModel.Instance.isCarUnlock(curSelected))
 		{
 			// Remembers the last playable vehicle while a locked one is being browsed.
