@@ -18,7 +18,7 @@ public class GameSocket
 	/// </summary>
 	static readonly object m_lockObject = new object (); 
 	private readonly object m_lockReceive = new object ();
-	private int nSokcetIndex;
+	private int nSocketIndex;
 	private string strServerUrl = "0.0.0.0";
 	private int nPort = 10086;
 	private int nTimeOut = 5000;//ms
@@ -42,7 +42,7 @@ public class GameSocket
 	private NetCall call = null;//直接设置成员变量，bug少
 	public GameSocket(int nIndex)
 	{
-		nSokcetIndex = nIndex;
+		nSocketIndex = nIndex;
 		InitFreeBuff(DefaultBuffCount);
 	}
 	~GameSocket()
@@ -291,7 +291,7 @@ public class GameSocket
 		buffData.msgType = nType;
 		buffData.Buffer = byteBuffs;
 		buffData.msgTag = tag;
-		NetMgr.Instance.AddNetMsg (nSokcetIndex, buffData);
+		NetMgr.Instance.AddNetMsg (nSocketIndex, buffData);
 	}
 	protected void Close()
 	{

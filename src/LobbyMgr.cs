@@ -28,7 +28,7 @@ public class LobbyMgr : MonoBehaviour {
         netServerLogin.onConnecting = onConnecting;
 
         netServerLogin.AddMsgSender(MsgTag.Auth, new Auth());
-        netServerLogin.AddMsgParser(MsgTag.Timestamp, OnHeartBet, Timestamp.Parser);
+        netServerLogin.AddMsgParser(MsgTag.Timestamp, OnHeartBeat, Timestamp.Parser);
         netServerLogin.AddMsgSender(MsgTag.Timestamp, new Timestamp());
 
         netServerLogin.AddMsgParser(MsgTag.Servers, OnRecvServerList, Servers.Parser);
@@ -43,7 +43,7 @@ public class LobbyMgr : MonoBehaviour {
 
     void onConnected()
     {
-        Auth auth = (Auth)netServerLogin.RequsestMsgSender(MsgTag.Auth);
+        Auth auth = (Auth)netServerLogin.RequestMsgSender(MsgTag.Auth);
         auth.Udid = Common.UDID;
         auth.GameId = Common.GAME_ID;
         auth.GameVersion = Common.GAME_VERSION;
@@ -128,7 +128,7 @@ public class LobbyMgr : MonoBehaviour {
         pageStart.Open();
 
 
-        // Starts the heartbeat chain that OnHeartBet keeps going.
+        // Starts the heartbeat chain that OnHeartBeat keeps going.
         SendHertBeat();
     }
 
@@ -139,12 +139,12 @@ public class LobbyMgr : MonoBehaviour {
         {
             return;
         }
-        Timestamp timestamp = (Timestamp)netServerLogin.RequsestMsgSender(MsgTag.Timestamp);
+        Timestamp timestamp = (Timestamp)netServerLogin.RequestMsgSender(MsgTag.Timestamp);
         timestamp.Microtimestamp = Common.Timestamp;
         netServerLogin.Send( MsgTag.Timestamp, timestamp );
     }
 
-    void OnHeartBet(IMessage message)
+    void OnHeartBeat(IMessage message)
     {
         Timestamp timestamp = (Timestamp)message;
 

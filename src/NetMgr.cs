@@ -40,7 +40,7 @@ public class NetMgr : MonoBehaviour
     }
 
     int tmpMsgProcCount;
-    int nHandelIdx;
+    int nHandleIdx;
     Queue<KeyValuePair<int, ByteBuffer>> mNetMsg = new Queue<KeyValuePair<int, ByteBuffer>>();
     KeyValuePair<int, ByteBuffer> TmpNewMsg;
     // Update is called once per frame
@@ -92,10 +92,10 @@ public class NetMgr : MonoBehaviour
     {
         // Handles start at 1 and are never reused, so -1 from TcpNew cannot clash with a real
         // handle.
-        nHandelIdx++;
-        GameSocket socket = new GameSocket(nHandelIdx);
-        socketsDic.Add(nHandelIdx, socket);
-        return nHandelIdx;
+        nHandleIdx++;
+        GameSocket socket = new GameSocket(nHandleIdx);
+        socketsDic.Add(nHandleIdx, socket);
+        return nHandleIdx;
     }
 
     public void SetSocketCall(int handle, NetCall funCall)

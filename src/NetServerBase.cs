@@ -68,7 +68,7 @@ public class NetServerBase
             msgSenderDir.Add(tag, message);
         }
     }
-    public IMessage RequsestMsgSender(ushort tag)
+    public IMessage RequestMsgSender(ushort tag)
     {
         if (msgSenderDir.ContainsKey(tag))
         {

@@ -38,7 +38,7 @@ public class PageMatching :MonoBehaviour
         MatchText.text = "Matching...";
 
         matchTimeOutCall = timeOutCall;
-        // The string must match the method name exactly, since OnMathed cancels it by the same
+        // The string must match the method name exactly, since OnMatched cancels it by the same
         // name.
         Invoke("StopMatch", timeOut);
 
@@ -59,7 +59,7 @@ public class PageMatching :MonoBehaviour
     /// <summary>
     /// Cancelling first keeps a late timeout from running the callback after a match.
     /// </summary>
-    public void OnMathed()
+    public void OnMatched()
     {
         CancelInvoke("StopMatch");
         gameObject.SetActive(false);

@@ -84,7 +84,7 @@ public class RoomMgr : MonoBehaviour
     void OnJoinSuccess(IMessage message)
     {
         myId = ((JoinSuccess)message).Id;
-        pageMatching.OnMathed();
+        pageMatching.OnMatched();
     }
 
     void OnRoomStart(IMessage message)
