@@ -120,7 +120,7 @@ public class GamePlayer : MonoBehaviour
     /// GameDie from another player returns early.
     /// </summary>
     float protectedTime = 0;
-    float noamrlDst;
+    float normalDst;
     public bool IsProtected
     {
         get { return protectedTime > 0; }

@@ -126,11 +126,11 @@ public class PageStart : MonoBehaviour
 
 
 			int curNum = DataModel.Instance.WatchVideoCount(curSelected);
-			int neNum = DataModel.Instance.GetActorCfg(curSelected).ads;
+			int needNum = DataModel.Instance.GetActorCfg(curSelected).ads;
 			btn_ads_curNum_text.text = curNum.ToString();
-			btn_ads_needNum_text.text = neNum.ToString();
+			btn_ads_needNum_text.text = needNum.ToString();
 			// Once enough ads are counted, the count is tinted to show the next press will unlock.
-			if (curNum >= neNum)
+			if (curNum >= needNum)
 			{
 				btn_ads_curNum_text.color = canUnlockColor;
 			}

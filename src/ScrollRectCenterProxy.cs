@@ -22,8 +22,8 @@ public class ScrollRectCenterProxy : MonoBehaviour, IEndDragHandler, IDragHandle
     int indexCenter;
     public bool isDrag;
     public float targetPosition;
-    public ImpactTYpe impactTYpe = ImpactTYpe.Both;
-    public enum ImpactTYpe
+    public ImpactType impactTYpe = ImpactType.Both;
+    public enum ImpactType
     {
         Scale,
         Alpha,
@@ -98,11 +98,11 @@ public class ScrollRectCenterProxy : MonoBehaviour, IEndDragHandler, IDragHandle
         float scaleRang = Mathf.Clamp(DistanceToCenter, 0f, RatioScaleRange);
         float alphaRang = Mathf.Clamp(DistanceToCenter, 0f, RatioAlphaRange);
 
-        if (impactTYpe == ImpactTYpe.Alpha)
+        if (impactTYpe == ImpactType.Alpha)
         {
             GetCanvasGroup(item).alpha = 1 - alphaRang / RatioAlphaRange;
         }
-        else if (impactTYpe == ImpactTYpe.Scale)
+        else if (impactTYpe == ImpactType.Scale)
         {
             if (_isCenter)
             {
@@ -113,7 +113,7 @@ public class ScrollRectCenterProxy : MonoBehaviour, IEndDragHandler, IDragHandle
                 item.localScale = Vector3.one;
             }
         }
-        else if (impactTYpe == ImpactTYpe.Both)
+        else if (impactTYpe == ImpactType.Both)
         {
             if (_isCenter)
             {
@@ -175,7 +175,7 @@ public class ScrollRectCenterProxy : MonoBehaviour, IEndDragHandler, IDragHandle
 
     }
     //最近物体的索引值
-    int ResoultRecentItemIndex()
+    int NearestItemIndex()
     {
         if (centerTransform == null)
         {
@@ -183,40 +183,40 @@ public class ScrollRectCenterProxy : MonoBehaviour, IEndDragHandler, IDragHandle
         }
         // The content needs at least one child. Because the comparison is strict, ties keep the
         // lower index. If neither axis is enabled, the result is 0.
-        var recentIndex = 0;
+        var nearestIndex = 0;
         if (scrollRect.horizontal)
         {
-            var recentRange = Mathf.Abs(centerTransform.transform.position.x -
+            var nearestRange = Mathf.Abs(centerTransform.transform.position.x -
            scrollRect.content.GetChild(0).transform.position.x);
             for (var i = 0; i < scrollRect.content.childCount; i++)
             {
                 var currentRange = Mathf.Abs(centerTransform.transform.position.x -
                  scrollRect.content.GetChild(i).transform.position.x);
-                if (currentRange < recentRange)
+                if (currentRange < nearestRange)
                 {
-                    recentIndex = i;
-                    recentRange = currentRange;
+                    nearestIndex = i;
+                    nearestRange = currentRange;
                 }
             }
         }
         // If both axes are enabled, the vertical result replaces the horizontal one.
         if (scrollRect.vertical)
         {
-            var recentRange = Mathf.Abs(centerTransform.transform.position.y -
+            var nearestRange = Mathf.Abs(centerTransform.transform.position.y -
            scrollRect.content.GetChild(0).transform.position.y);
             for (var i = 0; i < scrollRect.content.childCount; i++)
             {
                 var currentRange = Mathf.Abs(centerTransform.transform.position.y -
                  scrollRect.content.GetChild(i).transform.position.y);
-                if (currentRange < recentRange)
+                if (currentRange < nearestRange)
                 {
-                    recentIndex = i;
-                    recentRange = currentRange;
+                    nearestIndex = i;
+                    nearestRange = currentRange;
                 }
             }
         }
 
-        return recentIndex;
+        return nearestIndex;
     }
 
     /// <summary>
@@ -259,9 +259,9 @@ public class ScrollRectCenterProxy : MonoBehaviour, IEndDragHandler, IDragHandle
     void OnUpdateItemCenter()
     {
         // The event fires only when the nearest index actually changes.
-        if (indexCenter != ResoultRecentItemIndex())
+        if (indexCenter != NearestItemIndex())
         {
-            indexCenter = ResoultRecentItemIndex();
+            indexCenter = NearestItemIndex();
             if (onCenterItem != null)
             {
                 onCenterItem(indexCenter);
