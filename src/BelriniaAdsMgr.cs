@@ -110,7 +110,7 @@ public class BelriniaAdsMgr
 				belriniaAdsUI.OnUpdate += OnUpdate;
 			}
 
-			if (NeedReUPack ()) {
+			if (NeedReUnPack ()) {
 				UnPackStreamingAsset ();
 			} else {
 				ReadData ();
@@ -122,7 +122,7 @@ public class BelriniaAdsMgr
 		}
 	}
 
-	bool NeedReUPack(){
+	bool NeedReUnPack(){
 		var ver = PlayerPrefs.GetString ("BelriniaAdsUseVer", string.Empty);
 		if (ver != Application.version) {
 			return true;

@@ -82,7 +82,7 @@ public class BelriniaAdsUI : MonoBehaviour {
     private Font font;
     private bool isReward = false;
 
-    private Dictionary<AudioSource, float> playingAds = new Dictionary<AudioSource, float>();
+    private Dictionary<AudioSource, float> pausedAudioVolumes = new Dictionary<AudioSource, float>();
 
     private void Start() {
         Init();
@@ -475,17 +475,17 @@ public class BelriniaAdsUI : MonoBehaviour {
             // Only sound that is playing is muted, and the ad's own sources are skipped so the ad
             // stays audible. The old volumes are kept so ResumeGameAudio can restore them.
             if (audio.enabled && audio.isPlaying && audio != audioIco && audio != audioFull) {
-                playingAds.Add(audio, audio.volume);
+                pausedAudioVolumes.Add(audio, audio.volume);
                 audio.volume = 0;
             }
         }
     }
 
     private void ResumeGameAudio() {
-        foreach (var pair in playingAds) {
+        foreach (var pair in pausedAudioVolumes) {
             pair.Key.volume = pair.Value;
         }
-        playingAds.Clear();
+        pausedAudioVolumes.Clear();
     }
 
     private void Update() {

@@ -296,10 +296,10 @@ namespace SolroVex
 
                     if (this.registerImageMap.ContainsKey(id))
                     {
-                        List<LocalizedImage> imgagSet = this.registerImageMap[id];
-                        foreach (LocalizedImage pair1 in imgagSet)
+                        List<LocalizedImage> imageSet = this.registerImageMap[id];
+                        foreach (LocalizedImage localImage in imageSet)
                         {
-                            pair1.SetImage(sprite);
+                            localImage.SetImage(sprite);
                         }
                     }
 
