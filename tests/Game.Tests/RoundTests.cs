@@ -169,7 +169,7 @@ public class RoundTests : NetBase
 
         var idx = (int)typeof(NetServerBase).GetField("idx", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(room.netServerRoom);
         var leave = new RoleChange { Role = new Role { Id = 2, PlayerId = 2 }, Leave = true };
-        NetMgr.Instance.AddNetMsg(idx, new ByteBuffer { msgType = 103, msgTag = MsgTag.RoleChange, Buffer = leave.ToByteArray() });
+        NetMgr.Instance.AddNetMsg(idx, new ByteBuffer { msgType = pb_proto.NetMsgType.MsgType_ET_RECIVE, msgTag = MsgTag.RoleChange, Buffer = leave.ToByteArray() });
         Engine.Step(1 / 60f);
         Assert.False(other.gameObject.activeSelf);
 
